@@ -1,0 +1,6 @@
+struct Defines {
+    /// <summary>
+    /// Module name string for this interface.
+    /// </summary>
+    public const string ModuleName = "CHCONFIGI";
+}

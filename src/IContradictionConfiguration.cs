@@ -1,0 +1,5 @@
+namespace Ixvera.IFace.Chconfigi {
+    public interface IContradictionConfiguration {
+        IBuilder OpenBuilder();
+    }
+}
