@@ -28,14 +28,15 @@ namespace Ixvera.IFace.Chconfigi {
         }
     
         /// <summary>
-        /// Hashes the list reference, not its contents, so two equal predicates holding different
-        /// list instances can hash differently.
+        /// Hashes the ranges themselves, so equal predicates hash alike whatever list holds them.
         /// </summary>
         public override int GetHashCode()
         {
             int result = base.GetHashCode();
             if (IncludedValues != null) {
-                result ^= IncludedValues.GetHashCode();
+                foreach (Range i in IncludedValues) {
+                    result ^= i?.GetHashCode() ?? 0;
+                }
             }
             return result;
         }
@@ -86,8 +87,7 @@ namespace Ixvera.IFace.Chconfigi {
             if (IncludedValues != null)
             {
                 sb.Append("; included_values=");
-                // List.ToString prints the type name, not the ranges.
-                sb.Append(IncludedValues.ToString());
+                sb.Append("[" + string.Join(", ", IncludedValues) + "]");
             }
             else
             {

@@ -28,14 +28,15 @@ namespace Ixvera.IFace.Chconfigi {
         }
     
         /// <summary>
-        /// Hashes the list reference, not its symbols, so equal predicates with distinct list
-        /// instances may hash differently.
+        /// Hashes the symbols themselves, so equal predicates hash alike whatever list holds them.
         /// </summary>
         public override int GetHashCode()
         {
             int result = base.GetHashCode();
             if (IncludedValues != null) {
-                result ^= IncludedValues.GetHashCode();
+                foreach (string i in IncludedValues) {
+                    result ^= i?.GetHashCode() ?? 0;
+                }
             }
             return result;
         }
@@ -87,7 +88,7 @@ namespace Ixvera.IFace.Chconfigi {
             if (IncludedValues != null)
             {
                 sb.Append("; included_values=");
-                sb.Append(IncludedValues.ToString());
+                sb.Append("[" + string.Join(", ", IncludedValues) + "]");
             }
             else
             {

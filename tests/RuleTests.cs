@@ -44,12 +44,14 @@ namespace Ixvera.IFace.Chconfigi.Tests
             Assert.False(numeric.Equals(new NumericPredicate { Name = "m", IncludedValues = numeric.IncludedValues }));
             Assert.False(numeric.Equals(new NumericPredicate { Name = "n", IncludedValues = null }));
             Assert.True(new NumericPredicate { IncludedValues = null }.Equals(new NumericPredicate { IncludedValues = null }));
+            Assert.Contains(new NumericPredicate(numeric), new HashSet<NumericPredicate> { numeric });
 
             var symbolic = new SymbolicPredicate { Name = "s", IncludedValues = new List<string> { "a", "b" } };
             Assert.True(symbolic.Equals(new SymbolicPredicate { Name = "s", IncludedValues = new List<string> { "a", "b" } }));
             Assert.False(symbolic.Equals(new SymbolicPredicate { Name = "s", IncludedValues = new List<string> { "b", "a" } }));
             Assert.False(symbolic.Equals(new SymbolicPredicate { Name = "s", IncludedValues = null }));
             Assert.True(new SymbolicPredicate { IncludedValues = null }.Equals(new SymbolicPredicate { IncludedValues = null }));
+            Assert.Contains(new SymbolicPredicate(symbolic), new HashSet<SymbolicPredicate> { symbolic });
         }
 
         [Fact]
