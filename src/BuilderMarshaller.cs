@@ -49,10 +49,10 @@ namespace Ixvera.IFace.Chconfigi
             else
             {
                 // Server
-                var proxy = ch.GetStub(stubId);
+                var stub = ch.GetStub(stubId);
                 // On the server the id names a local stub, so the real builder is returned instead
                 // of a proxy.
-                ret = brokers.Chconfigi.GetBuilderInstance(proxy);
+                ret = brokers.Chconfigi.GetBuilderInstance(stub);
             }
 
             return ret;
@@ -269,10 +269,10 @@ namespace Ixvera.IFace.Chconfigi
             {
                 case FunctionID.BUILDER__REMOVE_REF:
                     {
-                        var serviceAmount = IntMarshaller.Decode(data.Reader, ch);
+                        var amount = IntMarshaller.Decode(data.Reader, ch);
                         // Goes through the connection so it can drop the stub when the count
                         // reaches zero.
-                        DecreaseReferenceCountLocked(serviceAmount);
+                        DecreaseReferenceCountLocked(amount);
                         toClient = ch.Allocate(0);
                         ch.Free(data);
                         break;

@@ -41,8 +41,8 @@ namespace Ixvera.IFace.Chconfigi
             else
             {
                 // Server
-                var proxy = ch.GetStub(stubId);
-                ret = brokers.Chconfigi.GetContradictionConfigurationInstance(proxy);
+                var stub = ch.GetStub(stubId);
+                ret = brokers.Chconfigi.GetContradictionConfigurationInstance(stub);
             }
 
             return ret;
@@ -184,8 +184,8 @@ namespace Ixvera.IFace.Chconfigi
                     }
                 case FunctionID.CONTRADICTIONCONFIGURATION__REMOVE_REF:
                     {
-                        var serviceAmount = IntMarshaller.Decode(data.Reader, ch);
-                        DecreaseReferenceCountLocked(serviceAmount);
+                        var amount = IntMarshaller.Decode(data.Reader, ch);
+                        DecreaseReferenceCountLocked(amount);
                         toClient = ch.Allocate(0);
                         ch.Free(data);
                         break;
