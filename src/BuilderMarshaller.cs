@@ -264,8 +264,7 @@ namespace Ixvera.IFace.Chconfigi
             // stream.
             var moduleId = ByteMarshaller.Decode(data.Reader, ch);
             var functionId = IntMarshaller.Decode(data.Reader, ch);
-            var enumFunctionId = (FunctionID)functionId;
-            switch (enumFunctionId)
+            switch ((FunctionID)functionId)
             {
                 case FunctionID.BUILDER__REMOVE_REF:
                     {

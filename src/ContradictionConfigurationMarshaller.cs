@@ -165,8 +165,7 @@ namespace Ixvera.IFace.Chconfigi
             var toClient = default(ByteStream);
             var moduleId = ByteMarshaller.Decode(data.Reader, ch);
             var functionId = IntMarshaller.Decode(data.Reader, ch);
-            var enumFunctionId = (FunctionID)functionId;
-            switch (enumFunctionId)
+            switch ((FunctionID)functionId)
             {
                 case FunctionID.CONTRADICTIONCONFIGURATION__CONNECT:
                     {

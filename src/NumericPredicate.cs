@@ -21,8 +21,7 @@ namespace Ixvera.IFace.Chconfigi {
                 // Deep copy: each Range is cloned so edits to the copy never reach the original.
                 IncludedValues = new List<Range>(orig.IncludedValues.Count);
                 foreach (Range i in orig.IncludedValues) {
-                    Range listItem = new Range(i);
-                    IncludedValues.Add(listItem);
+                    IncludedValues.Add(new Range(i));
                 }
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Ixvera.Proglibs.Dus;
 using Ixvera.Proglibs.Ipc2;
@@ -25,11 +24,10 @@ namespace Ixvera.IFace.Chconfigi {
             // order.
             StringMarshaller.Encode(toSend, item.Name, ch);
     
-            List<Range> tmpIncludedValues = item.IncludedValues;
             // The list is required on the wire; an empty list is valid and encodes as a count of
             // 0.
-            Dus.Assert(tmpIncludedValues != null, "Marshalling error: Non-optional element 'item.IncludedValues' in struct 'NumericPredicate' is null!");
-            RangeListMarshaller.Encode(toSend, tmpIncludedValues, ch, brokers);
+            Dus.Assert(item.IncludedValues != null, "Marshalling error: Non-optional element 'item.IncludedValues' in struct 'NumericPredicate' is null!");
+            RangeListMarshaller.Encode(toSend, item.IncludedValues, ch, brokers);
         }
     
         /* Marshaller.Decode */

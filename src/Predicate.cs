@@ -71,7 +71,7 @@ namespace Ixvera.IFace.Chconfigi {
             if (Name != null)
             {
                 sb.Append("; name=");
-                sb.Append(Name.ToString());
+                sb.Append(Name);
             }
             else
             {

@@ -32,7 +32,7 @@ namespace Ixvera.IFace.Chconfigi {
             if (value is SymbolicPredicate) { IntMarshaller.Encode(data, (Int32)Type.Symbolic, ch); SymbolicPredicateMarshaller.Encode(data, (SymbolicPredicate) value, ch, brokers); return; }
             if (value is NumericPredicate) { IntMarshaller.Encode(data, (Int32)Type.Numeric, ch); NumericPredicateMarshaller.Encode(data, (NumericPredicate) value, ch, brokers); return; }
             // A plain Predicate, or any other subclass, is sent as Base with only its Name.
-            IntMarshaller.Encode(data, (Int32)Type.Base, ch); PredicateMarshaller.Encode(data, (Predicate) value, ch, brokers);
+            IntMarshaller.Encode(data, (Int32)Type.Base, ch); PredicateMarshaller.Encode(data, value, ch, brokers);
         }
     
         public static Predicate Decode(BinaryReader data, ConnectionHandler ch, IInterfaceBrokers brokers)

@@ -44,12 +44,8 @@ namespace Ixvera.IFace.Chconfigi
             if ((object) lhs == null || (object) rhs == null)
                 return false;
 
-            var ret =
-                   (lhs.LowerBound == rhs.LowerBound) 
-                && (lhs.UpperBound == rhs.UpperBound) 
-            ;
-                 
-            return ret;
+            return (lhs.LowerBound == rhs.LowerBound)
+                && (lhs.UpperBound == rhs.UpperBound);
         }
 
         public static bool operator !=(Range lhs, Range rhs)

@@ -12,11 +12,8 @@ namespace Ixvera.IFace.Chconfigi
         /// </summary>
         public static int SizeOf(Range value)
         {
-            var ret = 0
-                + IntMarshaller.SizeOf(value.LowerBound)
-                + IntMarshaller.SizeOf(value.UpperBound)
-            ;
-            return ret;
+            return IntMarshaller.SizeOf(value.LowerBound)
+                + IntMarshaller.SizeOf(value.UpperBound);
         }
 
         public static void Encode(BinaryWriter toSend, Range item, ConnectionHandler ch, IInterfaceBrokers brokers)
@@ -28,12 +25,11 @@ namespace Ixvera.IFace.Chconfigi
 
         public static Range Decode(BinaryReader data, ConnectionHandler ch, IInterfaceBrokers brokers)
         {
-            var ret = new Range()
+            return new Range()
             {
                 LowerBound = IntMarshaller.Decode(data, ch),
                 UpperBound = IntMarshaller.Decode(data, ch),
             };
-            return ret;
         }
     }
 }

@@ -21,8 +21,7 @@ namespace Ixvera.IFace.Chconfigi {
                 // Strings are immutable, so copying the references gives an independent list.
                 IncludedValues = new List<string>(orig.IncludedValues.Count);
                 foreach (string i in orig.IncludedValues) {
-                    string listItem = i;
-                    IncludedValues.Add(listItem);
+                    IncludedValues.Add(i);
                 }
             }
         }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using Ixvera.Proglibs.Dus;
 using Ixvera.Proglibs.Ipc2;
@@ -22,10 +21,9 @@ namespace Ixvera.IFace.Chconfigi {
             // Wire order is Name then symbols; Decode reads in the same order.
             StringMarshaller.Encode(toSend, item.Name, ch);
     
-            List<string> tmpIncludedValues = item.IncludedValues;
             // An empty symbol list is allowed; only null is rejected here.
-            Dus.Assert(tmpIncludedValues != null, "Marshalling error: Non-optional element 'item.IncludedValues' in struct 'SymbolicPredicate' is null!");
-            SymbolListMarshaller.Encode(toSend, tmpIncludedValues, ch, brokers);
+            Dus.Assert(item.IncludedValues != null, "Marshalling error: Non-optional element 'item.IncludedValues' in struct 'SymbolicPredicate' is null!");
+            SymbolListMarshaller.Encode(toSend, item.IncludedValues, ch, brokers);
         }
     
         /* Marshaller.Decode */
