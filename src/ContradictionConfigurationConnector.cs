@@ -60,12 +60,12 @@ namespace Ixvera.IFace.Chconfigi
         {
             var ch = sInstance.ConnectImpl("CHCONFIGI", host, new System.Collections.Generic.List<System.String>{"chconfigi"});
             // The following call and arguments will be sent to the backend that implements the connect function of the service.
-            var toBackend = ch.Allocate(0 + sizeof(System.Int32) + sizeof(byte) + sizeof(System.Int32));
-            // Stub id 0, module 0 and function 0 form the connect request handled by the service's
-            // connect case.
+            var toBackend = ch.Allocate(sizeof(System.Int32) + sizeof(byte) + sizeof(System.Int32));
+            // Stub id 0 and module 0 address the service's root stub, which handles the connect
+            // function.
             IntMarshaller.Encode(toBackend.Writer, 0, ch);
             ByteMarshaller.Encode(toBackend.Writer, 0, ch);
-            IntMarshaller.Encode(toBackend.Writer, 0, ch);
+            IntMarshaller.Encode(toBackend.Writer, (Int32)FunctionID.CONTRADICTIONCONFIGURATION__CONNECT, ch);
             // Send pauses the current thread until the response has been received. It returns the response in a byte stream.
             var receiveFromBackend = ch.Send(toBackend, true);
             // This stream is used for decoding the return value.
