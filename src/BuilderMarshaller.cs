@@ -126,7 +126,7 @@ namespace Ixvera.IFace.Chconfigi
             }
         }
 
-        public void CreateNumericAttribute(String name, Ixvera.IFace.Chconfigi.Range values)
+        public void CreateNumericAttribute(String name, Range values)
         {
             // Header is stub id (4) + module id (1) + function id (4) = 9 bytes before arguments.
             var requestSize = sizeof(Int32) + sizeof(byte) + sizeof(Int32);
@@ -184,7 +184,7 @@ namespace Ixvera.IFace.Chconfigi
             GC.KeepAlive(this);
         }
 
-        public void AddContradiction(List<Predicate> predicates, Ixvera.IFace.Chconfigi.ContradictionType type, String label, String description)
+        public void AddContradiction(List<Predicate> predicates, ContradictionType type, String label, String description)
         {
             var requestSize = sizeof(Int32) + sizeof(byte) + sizeof(Int32);
             requestSize += PredicateListMarshaller.SizeOf(predicates);
